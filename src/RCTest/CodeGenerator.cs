@@ -359,13 +359,13 @@ namespace RCCoding
             Queue<int> unpackedQueue = new Queue<int>();
 
             // We have to use index as queue iterator because if the queues are empty in the beginning, the heads are not correctly calculated
-            int index2 = 0;
-            while ((frequencies.Length - index2) + unpackedQueue.Count >= 2)
+            int originalIndex = 0;
+            while ((frequencies.Length - originalIndex) + unpackedQueue.Count >= 2)
             {
                 int firstMinimum, secondMinimum;
 
                 // Original symbols are exhausted, take both from the combined queue
-                if (index2 >= frequencies.Length)
+                if (originalIndex >= frequencies.Length)
                 {
                     firstMinimum = unpackedQueue.Dequeue();
                     secondMinimum = unpackedQueue.Dequeue();
@@ -373,19 +373,19 @@ namespace RCCoding
                 else if (unpackedQueue.Count == 0)
                 {
                     // If the combined queue is empty, add the remaining symbols
-                    firstMinimum = index2++;
-                    secondMinimum = index2++;
+                    firstMinimum = originalIndex++;
+                    secondMinimum = originalIndex++;
                 }
                 else
                 {
                     // Original symbol is cheaper than the head of the combined queue
-                    if (frequencies[index2] < frequencies[unpackedQueue.Peek()])
+                    if (frequencies[originalIndex] < frequencies[unpackedQueue.Peek()])
                     {
-                        firstMinimum = index2++;
-                        if (index2 < frequencies.Length && frequencies[index2] < frequencies[unpackedQueue.Peek()])
+                        firstMinimum = originalIndex++;
+                        if (originalIndex < frequencies.Length && frequencies[originalIndex] < frequencies[unpackedQueue.Peek()])
                         {
                             // Next original symbol is cheaper too
-                            secondMinimum = index2++;
+                            secondMinimum = originalIndex++;
                         }
                         else
                         {
@@ -397,10 +397,10 @@ namespace RCCoding
                     {
                         // Queue may contain several symbols, take the first one as cheapest
                         firstMinimum = unpackedQueue.Dequeue();
-                        if (unpackedQueue.Count == 0 || frequencies[index2] < frequencies[unpackedQueue.Peek()])
+                        if (unpackedQueue.Count == 0 || frequencies[originalIndex] < frequencies[unpackedQueue.Peek()])
                         {
                             // The combined queue is empty or more expensive, use symbol from original queue
-                            secondMinimum = index2++;
+                            secondMinimum = originalIndex++;
                         }
                         else
                         {
@@ -470,15 +470,15 @@ namespace RCCoding
             OptimizedQueue optimizedQueue = new OptimizedQueue(frequencies, circularChains);
 
             // We have to use index as queue iterator because if the queues are empty in the beginning, the heads are not correctly calculated
-            int index2 = 0;
-            while ((frequencies.Length - index2) + optimizedQueue.Count >= 2)
+            int originalIndex = 0;
+            while ((frequencies.Length - originalIndex) + optimizedQueue.Count >= 2)
             {
                 int firstMinimum = int.MaxValue, secondMinimum = firstMinimum;
                 do
                 {
                     // If the frequency of cheapest symbol from original queue is lower, take it
-                    int temporaryPoint = index2 < frequencies.Length && (optimizedQueue.Count == 0 || frequencies[index2] < frequencies[optimizedQueue.Peek()]) ?
-                        index2++ : optimizedQueue.Dequeue();
+                    int temporaryPoint = originalIndex < frequencies.Length && (optimizedQueue.Count == 0 || frequencies[originalIndex] < frequencies[optimizedQueue.Peek()]) ?
+                        originalIndex++ : optimizedQueue.Dequeue();
                     if (firstMinimum == int.MaxValue)
                     {
                         firstMinimum = temporaryPoint;
@@ -555,16 +555,16 @@ namespace RCCoding
             int ptrUncompresedMax = 0;
 
             // We have to use index as queue iterator because if the queues are empty in the beginning, the heads are not correctly calculated
-            int index2 = 0;
-            while ((frequencies.Length - index2) + numCompresedMin >= 2)
+            int originalIndex = 0;
+            while ((frequencies.Length - originalIndex) + numCompresedMin >= 2)
             {
                 int firstMinimum = int.MaxValue, secondMinimum = firstMinimum;
                 do
                 {
                     int firstMinimum2;
-                    if (index2 < frequencies.Length && (numCompresedMin == 0 || frequencies[index2] < frequencies[ptrUncompresedMin]))
+                    if (originalIndex < frequencies.Length && (numCompresedMin == 0 || frequencies[originalIndex] < frequencies[ptrUncompresedMin]))
                     {
-                        firstMinimum2 = index2++;
+                        firstMinimum2 = originalIndex++;
                     }
                     else
                     {
