@@ -477,15 +477,15 @@ namespace RCCoding
                 do
                 {
                     // If the frequency of cheapest symbol from original queue is lower, take it
-                    int temporaryPoint = originalIndex < frequencies.Length && (optimizedQueue.Count == 0 || frequencies[originalIndex] < frequencies[optimizedQueue.Peek()]) ?
+                    int nextMinimum = originalIndex < frequencies.Length && (optimizedQueue.Count == 0 || frequencies[originalIndex] < frequencies[optimizedQueue.Peek()]) ?
                         originalIndex++ : optimizedQueue.Dequeue();
                     if (firstMinimum == int.MaxValue)
                     {
-                        firstMinimum = temporaryPoint;
+                        firstMinimum = nextMinimum;
                     }
                     else
                     {
-                        secondMinimum = temporaryPoint;
+                        secondMinimum = nextMinimum;
                     }
                 }
                 while (secondMinimum == int.MaxValue);
@@ -561,14 +561,14 @@ namespace RCCoding
                 int firstMinimum = int.MaxValue, secondMinimum = firstMinimum;
                 do
                 {
-                    int firstMinimum2;
+                    int nextMinimum;
                     if (originalIndex < frequencies.Length && (numCompresedMin == 0 || frequencies[originalIndex] < frequencies[ptrUncompresedMin]))
                     {
-                        firstMinimum2 = originalIndex++;
+                        nextMinimum = originalIndex++;
                     }
                     else
                     {
-                        firstMinimum2 = ptrUncompresedMin;
+                        nextMinimum = ptrUncompresedMin;
 
                         // Move the queue head to the next merged node, has to check the size to avoid reading not processed areas
                         if (--numCompresedMin > 0)
@@ -579,11 +579,11 @@ namespace RCCoding
 
                     if (firstMinimum == int.MaxValue)
                     {
-                        firstMinimum = firstMinimum2;
+                        firstMinimum = nextMinimum;
                     }
                     else
                     {
-                        secondMinimum = firstMinimum2;
+                        secondMinimum = nextMinimum;
                     }
                 }
                 while (secondMinimum == int.MaxValue);
