@@ -550,30 +550,30 @@ namespace RCCoding
             uint[] codes = new uint[frequencies.Length];
             codeLengths = new byte[frequencies.Length];
 
-            int numCompresedMin = 0;
-            int ptrUncompresedMin = 0;
-            int ptrUncompresedMax = 0;
+            int mergedCount = 0;
+            int mergedFirst = 0;
+            int mergedLast = 0;
 
             // We have to use index as queue iterator because if the queues are empty in the beginning, the heads are not correctly calculated
             int originalIndex = 0;
-            while ((frequencies.Length - originalIndex) + numCompresedMin >= 2)
+            while ((frequencies.Length - originalIndex) + mergedCount >= 2)
             {
                 int firstMinimum = int.MaxValue, secondMinimum = firstMinimum;
                 do
                 {
                     int nextMinimum;
-                    if (originalIndex < frequencies.Length && (numCompresedMin == 0 || frequencies[originalIndex] < frequencies[ptrUncompresedMin]))
+                    if (originalIndex < frequencies.Length && (mergedCount == 0 || frequencies[originalIndex] < frequencies[mergedFirst]))
                     {
                         nextMinimum = originalIndex++;
                     }
                     else
                     {
-                        nextMinimum = ptrUncompresedMin;
+                        nextMinimum = mergedFirst;
 
                         // Move the queue head to the next merged node, has to check the size to avoid reading not processed areas
-                        if (--numCompresedMin > 0)
+                        if (--mergedCount > 0)
                         {
-                            ptrUncompresedMin = unchecked((int)frequencies[circularChains[ptrUncompresedMin]]);
+                            mergedFirst = unchecked((int)frequencies[circularChains[mergedFirst]]);
                         }
                     }
 
@@ -621,18 +621,18 @@ namespace RCCoding
                 frequencies[firstMinimum] += frequencies[secondMinimum];
 
                 // Insert the merged nodes to the queue
-                if (numCompresedMin++ == 0)
+                if (mergedCount++ == 0)
                 {
-                    ptrUncompresedMin = firstMinimum;
+                    mergedFirst = firstMinimum;
                 }
                 else
                 {
                     // Link the previous tail to the new node
-                    frequencies[circularChains[ptrUncompresedMax]] = unchecked((uint)firstMinimum);
+                    frequencies[circularChains[mergedLast]] = unchecked((uint)firstMinimum);
                 }
 
                 // The new node becomes the tail of the queue
-                ptrUncompresedMax = firstMinimum;
+                mergedLast = firstMinimum;
             }
 
             return codes;
