@@ -356,21 +356,21 @@ namespace RCCoding
                 codes[index].Data = new byte[FixedLengthCode.MaxCodeSize];
             }
 
-            Queue<int> unpackedQueue = new Queue<int>();
+            Queue<int> combinedQueue = new Queue<int>();
 
             // We have to use index as queue iterator because if the queues are empty in the beginning, the heads are not correctly calculated
             int originalIndex = 0;
-            while ((frequencies.Length - originalIndex) + unpackedQueue.Count >= 2)
+            while ((frequencies.Length - originalIndex) + combinedQueue.Count >= 2)
             {
                 int firstMinimum, secondMinimum;
 
                 // Original symbols are exhausted, take both from the combined queue
                 if (originalIndex >= frequencies.Length)
                 {
-                    firstMinimum = unpackedQueue.Dequeue();
-                    secondMinimum = unpackedQueue.Dequeue();
+                    firstMinimum = combinedQueue.Dequeue();
+                    secondMinimum = combinedQueue.Dequeue();
                 }
-                else if (unpackedQueue.Count == 0)
+                else if (combinedQueue.Count == 0)
                 {
                     // If the combined queue is empty, add the remaining symbols
                     firstMinimum = originalIndex++;
@@ -379,10 +379,10 @@ namespace RCCoding
                 else
                 {
                     // Original symbol is cheaper than the head of the combined queue
-                    if (frequencies[originalIndex] < frequencies[unpackedQueue.Peek()])
+                    if (frequencies[originalIndex] < frequencies[combinedQueue.Peek()])
                     {
                         firstMinimum = originalIndex++;
-                        if (originalIndex < frequencies.Length && frequencies[originalIndex] < frequencies[unpackedQueue.Peek()])
+                        if (originalIndex < frequencies.Length && frequencies[originalIndex] < frequencies[combinedQueue.Peek()])
                         {
                             // Next original symbol is cheaper too
                             secondMinimum = originalIndex++;
@@ -390,14 +390,14 @@ namespace RCCoding
                         else
                         {
                             // Head of the combined queue is cheaper
-                            secondMinimum = unpackedQueue.Dequeue();
+                            secondMinimum = combinedQueue.Dequeue();
                         }
                     }
                     else
                     {
                         // Queue may contain several symbols, take the first one as cheapest
-                        firstMinimum = unpackedQueue.Dequeue();
-                        if (unpackedQueue.Count == 0 || frequencies[originalIndex] < frequencies[unpackedQueue.Peek()])
+                        firstMinimum = combinedQueue.Dequeue();
+                        if (combinedQueue.Count == 0 || frequencies[originalIndex] < frequencies[combinedQueue.Peek()])
                         {
                             // The combined queue is empty or more expensive, use symbol from original queue
                             secondMinimum = originalIndex++;
@@ -405,7 +405,7 @@ namespace RCCoding
                         else
                         {
                             // Head of the combined queue is cheaper
-                            secondMinimum = unpackedQueue.Dequeue();
+                            secondMinimum = combinedQueue.Dequeue();
                         }
                     }
                 }
@@ -439,7 +439,7 @@ namespace RCCoding
                 frequencies[firstMinimum] += frequencies[secondMinimum];
 
                 // Insert the merged nodes in one queue
-                unpackedQueue.Enqueue(firstMinimum);
+                combinedQueue.Enqueue(firstMinimum);
             }
 
             return codes;
