@@ -45,10 +45,10 @@ namespace RCCoding
                 uint[] compactPrefixCodes = null;
 
                 // Symbol indexes, kept in step with the frequencies when they are sorted
-                int[] backupFrequencies = new int[frequencies.Length];
-                for (int index = 0; index < backupFrequencies.Length; index++)
+                int[] symbolIndexes = new int[frequencies.Length];
+                for (int index = 0; index < symbolIndexes.Length; index++)
                 {
-                    backupFrequencies[index] = index;
+                    symbolIndexes[index] = index;
                 }
 
                 // Save the current time
@@ -67,15 +67,15 @@ namespace RCCoding
                         compactPrefixCodes = CodeGenerator.RC2CalculateCompactCodes(frequencies, out codeLengths);
                         break;
                     case '4':
-                        Array.Sort(frequencies, backupFrequencies);
+                        Array.Sort(frequencies, symbolIndexes);
                         prefixCodes = CodeGenerator.RCDemo1CalculateCodes(frequencies);
                         break;
                     case '5':
-                        Array.Sort(frequencies, backupFrequencies);
+                        Array.Sort(frequencies, symbolIndexes);
                         compactPrefixCodes = CodeGenerator.RCDemo2CalculateCompactCodes(frequencies, out codeLengths);
                         break;
                     case '6':
-                        Array.Sort(frequencies, backupFrequencies);
+                        Array.Sort(frequencies, symbolIndexes);
                         compactPrefixCodes = CodeGenerator.RC3CalculateCompactCodes(frequencies, out codeLengths);
                         break;
                 }
@@ -88,7 +88,7 @@ namespace RCCoding
                     // Print the calculated code
                     for (int index = 0; index < frequencies.Length; index++)
                     {
-                        Console.WriteLine("Code for symbol with index/ID {0}: {1}", backupFrequencies[index], prefixCodes[index]);
+                        Console.WriteLine("Code for symbol with index/ID {0}: {1}", symbolIndexes[index], prefixCodes[index]);
                     }
                 }
                 else
@@ -96,7 +96,7 @@ namespace RCCoding
                     // Print the calculated code
                     for (int index = 0; index < frequencies.Length; index++)
                     {
-                        Console.WriteLine("Code for symbol with index/ID {0}: {1}", backupFrequencies[index], CompactCodeToString(compactPrefixCodes[index], codeLengths[index]));
+                        Console.WriteLine("Code for symbol with index/ID {0}: {1}", symbolIndexes[index], CompactCodeToString(compactPrefixCodes[index], codeLengths[index]));
                     }
                 }
 
