@@ -70,10 +70,10 @@ namespace RCCoding
                     do
                     {
                         byte[] codeData = codes[secondMinimumIterator].Data;
-                        int limit = codes[secondMinimumIterator].Length++;
+                        int bitIndex = codes[secondMinimumIterator].Length++;
 
                         // We need larger data type to add 1 when incrementing the index (overflow)
-                        codeData[codeData.Length - 1 - (limit >> 3)] |= (byte)(1 << (limit & 7));
+                        codeData[codeData.Length - 1 - (bitIndex >> 3)] |= (byte)(1 << (bitIndex & 7));
                         secondMinimumIterator = circularChains[secondMinimumIterator];
                     }
                     while (secondMinimumIterator != secondMinimum);
@@ -422,10 +422,10 @@ namespace RCCoding
                 do
                 {
                     byte[] codeData = codes[secondMinimumIterator].Data;
-                    int limit = codes[secondMinimumIterator].Length++;
+                    int bitIndex = codes[secondMinimumIterator].Length++;
 
                     // We need larger data type to add 1 when incrementing the index (overflow)
-                    codeData[codeData.Length - 1 - (limit >> 3)] |= (byte)(1 << (limit & 7));
+                    codeData[codeData.Length - 1 - (bitIndex >> 3)] |= (byte)(1 << (bitIndex & 7));
                     secondMinimumIterator = circularChains[secondMinimumIterator];
                 }
                 while (secondMinimumIterator != secondMinimum);
